@@ -149,7 +149,12 @@ namespace madstick
             base.Initialize();
         }
 
-        protected override void LoadGraphicsContent(bool loadAllContent)
+        protected override void LoadContent()
+        {
+            LoadGraphicsContent(true);
+        }
+
+        protected void LoadGraphicsContent(bool loadAllContent)
         {
             if (loadAllContent)
             {
@@ -177,11 +182,16 @@ namespace madstick
             }
 
             renderTarget = new RenderTarget2D(graphics.GraphicsDevice, 1280, 720,
-                                              1, SurfaceFormat.Color);
+                                              false, SurfaceFormat.Color, DepthFormat.None);
         }
 
 
-        protected override void UnloadGraphicsContent(bool unloadAllContent)
+        protected override void UnloadContent()
+        {
+            UnloadGraphicsContent(true);
+        }
+
+        protected void UnloadGraphicsContent(bool unloadAllContent)
         {
             if (unloadAllContent)
             {
@@ -815,7 +825,7 @@ namespace madstick
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime)
         {
-            graphics.GraphicsDevice.SetRenderTarget(0, renderTarget);
+            graphics.GraphicsDevice.SetRenderTarget(renderTarget);
 
             if (mode == Mode.MAINMENU)
                 DrawMainMenu(gameTime);
@@ -824,12 +834,10 @@ namespace madstick
             else if (mode == Mode.GAME)
                 DrawGame(gameTime);
 
-            graphics.GraphicsDevice.ResolveRenderTarget(0);
-
             // Draw the render target
-            graphics.GraphicsDevice.SetRenderTarget(0, null);
+            graphics.GraphicsDevice.SetRenderTarget(null);
             graphics.GraphicsDevice.Clear(Color.Black);
-            sprites.Begin(SpriteBlendMode.None);
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
             {
                 Vector2 p = new Vector2(
                     graphics.GraphicsDevice.Viewport.Width,
@@ -845,7 +853,7 @@ namespace madstick
                 else if (safearea == SafeArea.LARGE)
                     area = new Rectangle((int)(area.Left + area.Width * 0.1f), (int)(area.Top + area.Height * 0.1f),
                         (int)(area.Width * 0.8f), (int)(area.Height * 0.8f));
-                sprites.Draw(renderTarget.GetTexture(), area, Color.White);
+                sprites.Draw(renderTarget, area, Color.White);
             }
             sprites.End();
 
@@ -854,7 +862,7 @@ namespace madstick
 
         private void DrawMainMenu(GameTime gameTime)
         {
-            sprites.Begin();
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             sprites.Draw(title, new Rectangle(0, 0, 1280, 720), Color.White);
             font.DrawText(new Vector2(190, 40), "Mad Stick", 1f, Color.White, sprites);
             font.DrawText(new Vector2(190, 160), "Assembly 2007", 0.3f, Color.White, sprites);
@@ -872,7 +880,7 @@ namespace madstick
 
         private void DrawGameMenu(GameTime gameTime)
         {
-            sprites.Begin();
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             sprites.Draw(title, new Rectangle(0, 0, 1280, 720), Color.White);
             font.DrawText(new Vector2(190, 40), "Mad Stick", 1f, Color.White, sprites);
             font.DrawText(new Vector2(190, 160), "Assembly 2007", 0.3f, Color.White, sprites);
@@ -907,13 +915,13 @@ namespace madstick
 
         private void DrawGame(GameTime gameTime)
         {
-            sprites.Begin(SpriteBlendMode.None);
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
             sprites.Draw(rink2, new Rectangle(0, 0, 1280, 720), Color.White);
             sprites.End();
 
-            sprites.Begin();
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
-            byte fade = (byte)((time / 180) * 255);
+            int fade = (byte)((time / 180) * 255);
             if (overtime) fade = 0;
             sprites.Draw(rink1, new Rectangle(0, 0, 1280, 720), new Color(255, 255, 255, fade));
             for (int i = 0; i < player.Length; i++)
@@ -933,7 +941,7 @@ namespace madstick
             string timeText = string.Format("{0}:{1:00}", (int)(time / 60), (int)(time % 60));
             font.DrawCentered(new Vector2(640, 50), timeText, 0.5f, sprites);
 
-            byte c0 = (byte)((Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10d) * 64) + 136);
+            int c0 = (byte)((Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10d) * 64) + 136);
             Color fora = new Color(255, 255, 255, c0);
             Color left = new Color(134, 147, 255, c0);
             Color right = new Color(255, 225, 125, c0);

@@ -105,7 +105,7 @@ namespace madstick
 			
 			float speed = 10;
 			// pokud je nizka obtiznost
-			if( difficulty == Game1.Difficulty.EASY )
+			if( difficulty == Game1.Difficulty.NOVICE )
 				speed = 2;
 			// normalni obtiznost
 			else if( difficulty == Game1.Difficulty.NORMAL )

@@ -221,7 +221,7 @@ namespace madstick
 			// nastaveni rychlosti
 			float speed = 5;
 			
-			if( difficulty == Game1.Difficulty.EASY ) {
+			if( difficulty == Game1.Difficulty.NOVICE ) {
 				top = 0;
 				bottom = 720;
 				speed = 3;
