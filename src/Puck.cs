@@ -76,7 +76,9 @@ namespace madstick
 			
 			// odraz od tyci
 			foreach( Vector2 m in mantinels ) {
-				if( (position-m).Length() < 20 ) {
+				// jen pokud puk k tyci jede
+				if( (position-m).Length() < 20 &&
+					Vector2.Dot( position-m, speed ) < 0 ) {
 					Vector2 norm = Vector2.Normalize(
 						(position-m) );
 					speed = speed - 2 *

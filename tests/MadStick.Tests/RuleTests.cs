@@ -63,11 +63,21 @@ namespace madstick.Tests
                 Assert.Equal(new Vector2(-5, 0), puck.Speed);
                 Assert.Equal(posts + 1, host.Cues("post"));
 
+                // a slow puck still within the post's radius the next frame goes on leaving it
+                puck.Position = new Vector2(1165, 283);
+                puck.Speed = new Vector2(1, 0);
+                puck.Collide();
+                puck.Update();
+                puck.Collide();
+                Assert.Equal(new Vector2(-0.99f, 0), puck.Speed);
+                Assert.Equal(posts + 2, host.Cues("post"));
+
                 puck.Holder = new Player(host.Content, host.Sounds, true);
+                puck.Position = new Vector2(1170, 283);
                 puck.Speed = new Vector2(5, 0);
                 puck.Collide();
                 Assert.Equal(new Vector2(-5, 0), puck.Speed);
-                Assert.Equal(posts + 1, host.Cues("post"));
+                Assert.Equal(posts + 2, host.Cues("post"));
             });
         }
 
