@@ -377,12 +377,12 @@ namespace madstick
             {
                 if (keys[i].down)
                 {
-                    selected = (MainMenu)(int)(selected + 1);
+                    selected = selected + 1;
                     soundBank.PlayCue("menumove");
                 }
                 if (keys[i].up)
                 {
-                    selected = (MainMenu)(int)(selected - 1);
+                    selected = selected - 1;
                     soundBank.PlayCue("menumove");
                 }
                 if (keys[i].select)
@@ -391,12 +391,12 @@ namespace madstick
                     soundBank.PlayCue("menumove");
                 }
             }
-            if ((int)selected < 0) selected = MainMenu.EXIT;
-            if ((int)selected > 5) selected = MainMenu.ONEONONE;
+            if (selected < MainMenu.ONEONONE) selected = MainMenu.EXIT;
+            if (selected > MainMenu.EXIT) selected = MainMenu.ONEONONE;
 
             if (select)
             {
-                if ((int)selected == 0)
+                if (selected == MainMenu.ONEONONE)
                 {
                     inputs[0] = InputMode.COMPUTER;
                     inputs[1] = InputMode.COMPUTER;
@@ -414,8 +414,8 @@ namespace madstick
                 }
                 else if (selected == MainMenu.DIFFICULTY)
                 {
-                    difficulty = (Difficulty)(int)(difficulty + 1);
-                    if ((int)difficulty > 2) difficulty = Difficulty.NOVICE;
+                    difficulty = difficulty + 1;
+                    if (difficulty > Difficulty.EXPERT) difficulty = Difficulty.NOVICE;
                 }
                 else if (selected == MainMenu.VIBRATION)
                 {
@@ -423,8 +423,8 @@ namespace madstick
                 }
                 else if (selected == MainMenu.SAFEAREA)
                 {
-                    safearea = (SafeArea)(int)(safearea + 1);
-                    if ((int)safearea > 2) safearea = SafeArea.NONE;
+                    safearea = safearea + 1;
+                    if (safearea > SafeArea.LARGE) safearea = SafeArea.NONE;
                 }
                 else if (selected == MainMenu.EXIT)
                 {
@@ -868,7 +868,7 @@ namespace madstick
             font.DrawText(new Vector2(190, 160), "Assembly 2007", 0.3f, Color.White, sprites);
             float c0 = 0.4f;
             float c = 0.6f + (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10d) * 0.01f;
-            font.DrawLeft(new Vector2(190, 300), "One on One", (int)selected == 0 ? c : c0, sprites);
+            font.DrawLeft(new Vector2(190, 300), "One on One", selected == MainMenu.ONEONONE ? c : c0, sprites);
             font.DrawLeft(new Vector2(190, 360), "Two on Two", selected == MainMenu.TWOONTWO ? c : c0, sprites);
             
             font.DrawLeft(new Vector2(190, 420), "Difficulty: " + difficultyNames[(int)difficulty], selected == MainMenu.DIFFICULTY ? c : c0, sprites);
