@@ -464,24 +464,24 @@ namespace madstick
                 {
                     bool deny = false;
 
-                    if (inputs[1] == (InputMode)(i + 0))
+                    if (inputs[1] == InputMode.PRIMARY1 + i)
                     {
                         inputs[1] = InputMode.COMPUTER;
                     }
-                    else if (inputs[3] == (InputMode)(i + 0))
+                    else if (inputs[3] == InputMode.PRIMARY1 + i)
                     {
                         inputs[3] = InputMode.COMPUTER;
                     }
-                    else if (inputs[0] != (InputMode)(i + 0) && inputs[2] != (InputMode)(i + 0)
-                        && inputs[1] != (InputMode)(i + 4) && inputs[3] != (InputMode)(i + 4))
+                    else if (inputs[0] != InputMode.PRIMARY1 + i && inputs[2] != InputMode.PRIMARY1 + i
+                        && inputs[1] != InputMode.SECONDARY1 + i && inputs[3] != InputMode.SECONDARY1 + i)
                     {
                         if (inputs[0] == InputMode.COMPUTER)
                         {
-                            inputs[0] = (InputMode)(i + 0);
+                            inputs[0] = InputMode.PRIMARY1 + i;
                         }
                         else if (inputs[2] == InputMode.COMPUTER)
                         {
-                            inputs[2] = (InputMode)(i + 0);
+                            inputs[2] = InputMode.PRIMARY1 + i;
                         }
                         else
                         {
@@ -506,24 +506,24 @@ namespace madstick
                 {
                     bool deny = false;
 
-                    if (inputs[0] == (InputMode)(i + 0))
+                    if (inputs[0] == InputMode.PRIMARY1 + i)
                     {
                         inputs[0] = InputMode.COMPUTER;
                     }
-                    else if (inputs[2] == (InputMode)(i + 0))
+                    else if (inputs[2] == InputMode.PRIMARY1 + i)
                     {
                         inputs[2] = InputMode.COMPUTER;
                     }
-                    else if (inputs[1] != (InputMode)(i + 0) && inputs[3] != (InputMode)(i + 0)
-                        && inputs[0] != (InputMode)(i + 4) && inputs[2] != (InputMode)(i + 4))
+                    else if (inputs[1] != InputMode.PRIMARY1 + i && inputs[3] != InputMode.PRIMARY1 + i
+                        && inputs[0] != InputMode.SECONDARY1 + i && inputs[2] != InputMode.SECONDARY1 + i)
                     {
                         if (inputs[1] == InputMode.COMPUTER)
                         {
-                            inputs[1] = (InputMode)(i + 0);
+                            inputs[1] = InputMode.PRIMARY1 + i;
                         }
                         else if (inputs[3] == InputMode.COMPUTER)
                         {
-                            inputs[3] = (InputMode)(i + 0);
+                            inputs[3] = InputMode.PRIMARY1 + i;
                         }
                         else
                         {
@@ -549,24 +549,24 @@ namespace madstick
                 {
                     bool deny = false;
 
-                    if (inputs[1] == (InputMode)(i + 4))
+                    if (inputs[1] == InputMode.SECONDARY1 + i)
                     {
                         inputs[1] = InputMode.COMPUTER;
                     }
-                    else if (inputs[3] == (InputMode)(i + 4))
+                    else if (inputs[3] == InputMode.SECONDARY1 + i)
                     {
                         inputs[3] = InputMode.COMPUTER;
                     }
-                    else if (inputs[0] != (InputMode)(i + 4) && inputs[2] != (InputMode)(i + 4)
-                        && inputs[1] != (InputMode)(i + 0) && inputs[3] != (InputMode)(i + 0))
+                    else if (inputs[0] != InputMode.SECONDARY1 + i && inputs[2] != InputMode.SECONDARY1 + i
+                        && inputs[1] != InputMode.PRIMARY1 + i && inputs[3] != InputMode.PRIMARY1 + i)
                     {
                         if (inputs[0] == InputMode.COMPUTER)
                         {
-                            inputs[0] = (InputMode)(i + 4);
+                            inputs[0] = InputMode.SECONDARY1 + i;
                         }
                         else if (inputs[2] == InputMode.COMPUTER)
                         {
-                            inputs[2] = (InputMode)(i + 4);
+                            inputs[2] = InputMode.SECONDARY1 + i;
                         }
                         else
                         {
@@ -591,24 +591,24 @@ namespace madstick
                 {
                     bool deny = false;
 
-                    if (inputs[0] == (InputMode)(i + 4))
+                    if (inputs[0] == InputMode.SECONDARY1 + i)
                     {
                         inputs[0] = InputMode.COMPUTER;
                     }
-                    else if (inputs[2] == (InputMode)(i + 4))
+                    else if (inputs[2] == InputMode.SECONDARY1 + i)
                     {
                         inputs[2] = InputMode.COMPUTER;
                     }
-                    else if (inputs[1] != (InputMode)(i + 4) && inputs[3] != (InputMode)(i + 4)
-                        && inputs[0] != (InputMode)(i + 0) && inputs[2] != (InputMode)(i + 0))
+                    else if (inputs[1] != InputMode.SECONDARY1 + i && inputs[3] != InputMode.SECONDARY1 + i
+                        && inputs[0] != InputMode.PRIMARY1 + i && inputs[2] != InputMode.PRIMARY1 + i)
                     {
                         if (inputs[1] == InputMode.COMPUTER)
                         {
-                            inputs[1] = (InputMode)(i + 4);
+                            inputs[1] = InputMode.SECONDARY1 + i;
                         }
                         else if (inputs[3] == InputMode.COMPUTER)
                         {
-                            inputs[3] = (InputMode)(i + 4);
+                            inputs[3] = InputMode.SECONDARY1 + i;
                         }
                         else
                         {
@@ -714,7 +714,7 @@ namespace madstick
                 }
                 else if (mode >= InputMode.SECONDARY1 && mode <= InputMode.SECONDARY4)
                 {
-                    InputState state = keys[(int)mode - 4];
+                    InputState state = keys[mode - InputMode.SECONDARY1];
                     player[i].Input(new Vector2(state.left.X, -state.left.Y) * 5, state.shoot);
                 }
                 else if (mode == InputMode.COMPUTER)
@@ -733,7 +733,7 @@ namespace madstick
                 }
                 else if (mode >= InputMode.SECONDARY1 && mode <= InputMode.SECONDARY4)
                 {
-                    InputState state = keys[(int)mode - 4];
+                    InputState state = keys[mode - InputMode.SECONDARY1];
                     goalie[i].Input(-state.right.Y * 15);
                 }
                 else if (mode == InputMode.COMPUTER)
