@@ -121,7 +121,6 @@ namespace madstick
         private SafeArea safearea = SafeArea.NONE;
 
         public Game1()
-            : base()
         {
             graphics = new GraphicsDeviceManager(this);
             content = new ContentManager(Services);
