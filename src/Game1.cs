@@ -941,7 +941,7 @@ namespace madstick
             font.DrawCentered(new Vector2(640, 50), timeText, 0.5f, sprites);
 
             int c0 = (byte)((Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10d) * 64) + 136);
-            Color fora = new Color(255, 255, 255, c0);
+            Color neutral = new Color(255, 255, 255, c0);
             Color left = new Color(134, 147, 255, c0);
             Color right = new Color(255, 225, 125, c0);
 
@@ -960,11 +960,11 @@ namespace madstick
                 else if (score2 > score1)
                     font.DrawCentered(new Vector2(640, 360), "Right wins!", 1f, right, sprites);
                 else if (!overtime)
-                    font.DrawCentered(new Vector2(640, 360), "Overtime", 1f, fora, sprites);
+                    font.DrawCentered(new Vector2(640, 360), "Overtime", 1f, neutral, sprites);
                 else
-                    font.DrawCentered(new Vector2(640, 360), "Tie!", 1f, fora, sprites);
+                    font.DrawCentered(new Vector2(640, 360), "Tie!", 1f, neutral, sprites);
             }
-            if (pause) font.DrawCentered(new Vector2(640, 360), "Paused", 1f, fora, sprites);
+            if (pause) font.DrawCentered(new Vector2(640, 360), "Paused", 1f, neutral, sprites);
             sprites.End();
         }
     }
