@@ -705,18 +705,18 @@ namespace madstick
 
             for (int i = 0; i < 4; i++)
             {
-                InputMode mode = inputs[i];
-                if (mode >= InputMode.PRIMARY1 && mode <= InputMode.PRIMARY4)
+                InputMode input = inputs[i];
+                if (input >= InputMode.PRIMARY1 && input <= InputMode.PRIMARY4)
                 {
-                    InputState state = keys[(int)mode];
+                    InputState state = keys[(int)input];
                     player[i].Input(new Vector2(state.right.X, -state.right.Y) * 5, state.shoot);
                 }
-                else if (mode >= InputMode.SECONDARY1 && mode <= InputMode.SECONDARY4)
+                else if (input >= InputMode.SECONDARY1 && input <= InputMode.SECONDARY4)
                 {
-                    InputState state = keys[mode - InputMode.SECONDARY1];
+                    InputState state = keys[input - InputMode.SECONDARY1];
                     player[i].Input(new Vector2(state.left.X, -state.left.Y) * 5, state.shoot);
                 }
-                else if (mode == InputMode.COMPUTER)
+                else if (input == InputMode.COMPUTER)
                 {
                     player[i].Computer(puck, goalie[(i + 1) % 2], difficulty);
                 }
@@ -724,18 +724,18 @@ namespace madstick
 
             for (int i = 0; i < goalie.Length; i++)
             {
-                InputMode mode = inputs[i];
-                if (mode >= InputMode.PRIMARY1 && mode <= InputMode.PRIMARY4)
+                InputMode input = inputs[i];
+                if (input >= InputMode.PRIMARY1 && input <= InputMode.PRIMARY4)
                 {
-                    InputState state = keys[(int)mode];
+                    InputState state = keys[(int)input];
                     goalie[i].Input(-state.left.Y * 15);
                 }
-                else if (mode >= InputMode.SECONDARY1 && mode <= InputMode.SECONDARY4)
+                else if (input >= InputMode.SECONDARY1 && input <= InputMode.SECONDARY4)
                 {
-                    InputState state = keys[mode - InputMode.SECONDARY1];
+                    InputState state = keys[input - InputMode.SECONDARY1];
                     goalie[i].Input(-state.right.Y * 15);
                 }
-                else if (mode == InputMode.COMPUTER)
+                else if (input == InputMode.COMPUTER)
                 {
                     goalie[i].Computer(puck, difficulty);
                 }
