@@ -46,16 +46,16 @@ namespace madstick
 		// move input
 		public void Input( float y )
 		{
-			const float towerTop = 323;
-			const float towerBottom = 456;
+			const float creaseTop = 323;
+			const float creaseBottom = 456;
 			
 			position.Y += y;
 			
 			// pozice zustava v mezich plochy
-			if( position.Y < towerTop )
-				position.Y = towerTop;
-			else if( position.Y > towerBottom )
-				position.Y = towerBottom;
+			if( position.Y < creaseTop )
+				position.Y = creaseTop;
+			else if( position.Y > creaseBottom )
+				position.Y = creaseBottom;
 		}
 		
 		// kontrola kolize s pukem
