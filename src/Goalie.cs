@@ -62,18 +62,18 @@ namespace madstick
 		// zmena rychlosti polohy puku
 		public void Puck( Puck puck )
 		{
-			Vector2 speed = puck.Position - position;
-			if( speed.Length() < radius ) {
+			Vector2 center = puck.Position - position;
+			if( center.Length() < radius ) {
 				// odlisnost vzdalenosti
-				float f = radius - speed.Length() * 0.5f;
+				float f = radius - center.Length() * 0.5f;
 				// prislusna normalizace
-				speed = Vector2.Normalize( speed );
+				center = Vector2.Normalize( center );
 				
 				// posun puku
-				puck.Position += speed * f;
+				puck.Position += center * f;
 				// pokud nema holder
 				if( puck.Holder == null ) {
-					puck.Speed = speed * puck.Speed.Length();
+					puck.Speed = center * puck.Speed.Length();
 					
 					// prehrani zvuku
 					sounds.PlayCue("pads");
@@ -81,13 +81,13 @@ namespace madstick
 				// jinak je to strela
 				else {
 					// hrac je na druhe strane nez brankar
-					if( Math.Sign( position.X - 640 ) == Math.Sign( speed.X ) ) {
-						speed.X = -speed.X;
+					if( Math.Sign( position.X - 640 ) == Math.Sign( center.X ) ) {
+						center.X = -center.X;
 						puck.Position = new Vector2( position.X, puck.Position.Y );
 					}
 					
 					// ulozeni aktualni rychlosti puku
-					puck.Speed = speed * 30;
+					puck.Speed = center * 30;
 					
 					// prehrani zvuku
 					sounds.PlayCue("shot");
