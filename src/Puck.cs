@@ -67,7 +67,7 @@ namespace madstick
 			float max = 496;
 			
 			// tyce hriste
-			Vector2[] mantinels = new Vector2[] {
+			Vector2[] posts = new Vector2[] {
 				new Vector2(100, 283),
 				new Vector2(100, 496),
 				new Vector2(1180, 283),
@@ -75,12 +75,12 @@ namespace madstick
 			};
 			
 			// odraz od tyci
-			foreach( Vector2 m in mantinels ) {
+			foreach( Vector2 post in posts ) {
 				// jen pokud puk k tyci jede
-				if( (position-m).Length() < 20 &&
-					Vector2.Dot( position-m, speed ) < 0 ) {
+				if( (position-post).Length() < 20 &&
+					Vector2.Dot( position-post, speed ) < 0 ) {
 					Vector2 norm = Vector2.Normalize(
-						(position-m) );
+						(position-post) );
 					speed = speed - 2 *
 					norm *
 					Vector2.Dot( norm, speed);
